@@ -40,7 +40,7 @@ namespace KNmReproBD
         public KNmRepro()
         {
         }
-        #region "Auntenticaci n"
+        #region "Autenticación"
         // Esta función permite revalidar la autenticación de un usuario 
         // en caso de que su sesión en el servidor se haya perdido
         private void InicializaServer()
