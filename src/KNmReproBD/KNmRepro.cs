@@ -476,8 +476,7 @@ namespace KNmReproBD
             try
             {
                 var arrPrograma = (object[]) pDataIN;
-                var result = com.GenerarRMT(arrPrograma);
-                return result;
+                return com.GenerarRMT(arrPrograma);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -532,8 +531,7 @@ namespace KNmReproBD
         {
             try
             {
-                object[] pIn;
-                pIn = (object[]) pDataIN;
+                var pIn = (object[]) pDataIN;
                 object[] pOut;
                 var result = com.EjecutarSQL(pIn, out pOut, out pStError);
                 pDataOUT = pOut;
@@ -546,8 +544,7 @@ namespace KNmReproBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                object[] pIn;
-                pIn = (object[])pDataIN;
+                var pIn = (object[]) pDataIN;
                 object[] pOut;
                 var result = com.EjecutarSQL(pIn, out pOut, out pStError);
                 pDataOUT = pOut;
@@ -556,8 +553,7 @@ namespace KNmReproBD
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] pIn;
-                pIn = (object[])pDataIN;
+                var pIn = (object[]) pDataIN;
                 object[] pOut;
                 var result = com.EjecutarSQL(pIn, out pOut, out pStError);
                 pDataOUT = pOut;
